@@ -29,4 +29,9 @@ namespace System.Runtime.CompilerServices
         public CompilerFeatureRequiredAttribute(string name)
         { }
     }
+    /// <summary>
+    /// The compiler needs this for `init` accessors, and the .NET Framework 4.8 base library lacks
+    /// it.
+    /// </summary>
+    static class IsExternalInit { }
 }
