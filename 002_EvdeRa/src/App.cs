@@ -147,11 +147,11 @@ namespace EvdeRa
             var typeId = def.GetDataType();
             if (typeId == SpecTypeId.String.Text)
             {
-                type = RoomParameterType.Text;
+                type = RoomParameterType.String;
             }
             else if (typeId == SpecTypeId.Boolean.YesNo)
             {
-                type = RoomParameterType.YesNo;
+                type = RoomParameterType.Boolean;
             }
 
             return type;
@@ -186,7 +186,7 @@ namespace EvdeRa
             return true;
         }
 
-        public CreatedRoomParameter CreateRevitRoomParameter(string parameter, bool userModifiable, RoomParameterCategory category, RoomParameterType type = RoomParameterType.Text)
+        public CreatedRoomParameter CreateRevitRoomParameter(string parameter, bool userModifiable, RoomParameterCategory category, RoomParameterType type = RoomParameterType.String)
         {
             if (group == null || ActiveDocument?.Document == null)
             {
@@ -201,8 +201,8 @@ namespace EvdeRa
             var binding = application.Create.NewInstanceBinding(bindingTypes);
             ForgeTypeId typeId = type switch
             {
-                RoomParameterType.Text => SpecTypeId.String.Text,
-                RoomParameterType.YesNo => SpecTypeId.Boolean.YesNo,
+                RoomParameterType.String => SpecTypeId.String.Text,
+                RoomParameterType.Boolean => SpecTypeId.Boolean.YesNo,
                 _ => throw new ArgumentOutOfRangeException(nameof(type), type, null)
             };
             var definitionOptions = new ExternalDefinitionCreationOptions(parameter, typeId)
@@ -231,7 +231,7 @@ namespace EvdeRa
             var groupType = category switch
             {
                 RoomParameterCategory.Identity => GroupTypeId.IdentityData,
-                RoomParameterCategory.Constraints => GroupTypeId.Constraints,
+                RoomParameterCategory.Constraint => GroupTypeId.Constraints,
                 _ => throw new ArgumentOutOfRangeException(nameof(category), category, null)
             };
 
@@ -419,7 +419,7 @@ namespace EvdeRa
             var phase = GetActivePhase();
             if (phase == null)
             {
-                SendUserError(BBR_UserError.NoActivePhase, requestId);
+                SendUserError(BBR_UserError.noActivePhase, requestId);
                 return false;
             }
             var documentCreate = ActiveDocument.Document.Create;

@@ -1,6 +1,5 @@
 using System;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.ExternalService;
 using Autodesk.Revit.UI;
 using SyroVel;
 
