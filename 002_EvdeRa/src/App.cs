@@ -36,7 +36,8 @@ namespace EvdeRa
             var bbIcon = new BitmapImage(new Uri($"pack://application:,,,/{libAssembly.GetName().Name};component/Assets/icon-32x32.png"));
             var bbWindowPushButton = new PushButtonData("BB window", "Open Window", executingAssembly.Location, typeof(CommandShowWindow).FullName)
             {
-                LargeImage = bbIcon
+                LargeImage = bbIcon,
+                AvailabilityClassName = typeof(CommandShowWindow).FullName
             };
             bbPanel.AddItem(bbWindowPushButton);
 

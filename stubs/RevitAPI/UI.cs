@@ -148,6 +148,7 @@ namespace Autodesk.Revit.UI
         public string AssemblyName { get; }
         public string ClassName { get; }
         public ImageSource LargeImage { get; set; }
+        public string AvailabilityClassName { get; set; }
     }
 
     public class ExternalEvent
