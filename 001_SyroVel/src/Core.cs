@@ -360,6 +360,8 @@ namespace SyroVel
                 return ProgressWindow.Run(webhost.MainWindowHandle, webhost.MainWindowRectangle, "create-rooms", payload.rooms, roomParams =>
                 {
                     RevitHandle roomDefinition = WebhostCreateUnplacedRoom(roomParams);
+                    // The factory skips an entry with no name or identifier and gives null for it.
+                    if (roomDefinition == null) return;
 
                     webhost.SetRoomParameterValue(roomDefinition, BBR_RoomIdParameterDefinition, roomParams.generatedIdentifier);
                     webhost.SetRoomParameterValue(roomDefinition, BBR_RoomNameParameterDefinition, roomParams.name);
