@@ -37,6 +37,11 @@ namespace EvdeZo.Tests
             return room;
         }
 
+        public static BBR_ConnectRoomsPayload Connect(Room room, string generatedIdentifier, string name) => new BBR_ConnectRoomsPayload
+        {
+            rooms = new[] { new BBR_ConnectRoomsPayload.ConnectRevitRoom { revitId = room.UniqueId, generatedIdentifier = generatedIdentifier, name = name } }
+        };
+
         public RevitHandle Parameter(string name) => App.GetRoomParameters(new HashSet<object> { name }).Single().revitHandle;
 
         public string Value(Room room, string parameterName) => App.GetRoomParameterValue(new RevitHandle { Handle = room }, Parameter(parameterName));

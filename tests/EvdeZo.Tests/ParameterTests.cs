@@ -102,10 +102,7 @@ namespace EvdeZo.Tests
         {
             var model = new Model();
             var room = model.PlacedRoom("Kitchen");
-            Core.ConnectRooms(new BBR_ConnectRoomsPayload
-            {
-                rooms = new[] { new BBR_ConnectRoomsPayload.ConnectRevitRoom { revitId = room.UniqueId, generatedIdentifier = "id-1", name = "Kitchen" } }
-            });
+            Core.ConnectRooms(Model.Connect(room, "id-1", "Kitchen"));
             var handle = new RevitHandle { Handle = room };
             var nameParameter = model.Parameter("BB Name");
 

@@ -10,11 +10,6 @@ namespace EvdeZo.Tests
     [Collection("Core")]
     public class RoomTests
     {
-        static BBR_ConnectRoomsPayload Connect(Room room, string generatedIdentifier, string name) => new BBR_ConnectRoomsPayload
-        {
-            rooms = new[] { new BBR_ConnectRoomsPayload.ConnectRevitRoom { revitId = room.UniqueId, generatedIdentifier = generatedIdentifier, name = name } }
-        };
-
         [Fact]
         public void RoomsListNameNumberLevelOfPlacedRoomsAndLinkedIdentifier()
         {
@@ -22,7 +17,7 @@ namespace EvdeZo.Tests
             var kitchen = model.PlacedRoom("Kitchen");
             var hall = model.Document.Create.NewRoom(model.Phase);
             hall.Name = "Hall";
-            Assert.True(Core.ConnectRooms(Connect(kitchen, "id-1", "Kitchen")));
+            Assert.True(Core.ConnectRooms(Model.Connect(kitchen, "id-1", "Kitchen")));
 
             var rooms = model.App.GetRooms(model.Parameter("BB ID")).ToArray();
 
@@ -39,17 +34,17 @@ namespace EvdeZo.Tests
             var model = new Model();
             var room = model.PlacedRoom("Kitchen");
 
-            Assert.True(Core.ConnectRooms(Connect(room, "id-1", "Brief kitchen")));
+            Assert.True(Core.ConnectRooms(Model.Connect(room, "id-1", "Brief kitchen")));
             Assert.Equal("id-1", model.Value(room, "BB ID"));
             Assert.Equal("Brief kitchen", model.Value(room, "BB Name"));
             Assert.Equal("No", model.Value(room, "BB Synced"));
 
-            Assert.True(Core.ConnectRooms(Connect(room, null, "Brief kitchen")));
+            Assert.True(Core.ConnectRooms(Model.Connect(room, null, "Brief kitchen")));
             Assert.Null(model.Value(room, "BB ID"));
             Assert.Null(model.Value(room, "BB Name"));
             Assert.Equal("Kitchen", model.App.GetRooms(null).Single().name);
 
-            var unknown = Connect(room, "id-2", "Hall");
+            var unknown = Model.Connect(room, "id-2", "Hall");
             unknown.rooms[0].revitId = "no-such-room";
             Assert.False(Core.ConnectRooms(unknown));
         }
