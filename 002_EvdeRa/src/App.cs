@@ -370,7 +370,7 @@ namespace EvdeRa
             var bbIdParam = GetRoomParameterByDefinitionOrGuid(room, roomIdParameterDefinition);
 
             // Unplaced rooms have no location, so they are given no level.
-            string levelName = (room.Location == null) ? null : ActiveDocument.Document.GetElement(room.LevelId)?.Name;
+            string levelName = (room.Location == null) ? null : room.Document.GetElement(room.LevelId)?.Name;
 
             return new BBR_Room()
             {

@@ -77,7 +77,8 @@ namespace EvdeZo.Tests
         public void SelectedRoomIsTheFirstReferenceAndALinkedRoomIsReadThroughItsLink()
         {
             var link = new Model("Link", isLinked: true);
-            var linkedRoom = link.PlacedRoom("Linked office");
+            var linkedRoom = link.Document.Create.NewRoom(new Level(link.Document, "Deck"));
+            linkedRoom.Name = "Linked office";
             var model = new Model();
             var room = model.PlacedRoom("Kitchen");
             var instance = new RevitLinkInstance(model.Document, new RevitLinkType(model.Document, link.Document, LinkedFileStatus.Loaded));
@@ -87,7 +88,10 @@ namespace EvdeZo.Tests
             Assert.Equal(room.UniqueId, model.App.GetSelectedRoom(null).revitId);
 
             selection.SetReferences(new[] { new Reference(instance, linkedRoom) });
-            Assert.Equal("Linked office", model.App.GetSelectedRoom(null).name);
+            var selected = model.App.GetSelectedRoom(null);
+            Assert.Equal("Linked office", selected.name);
+            // The level's id names the host's room "Kitchen" in the active document.
+            Assert.Equal("Deck", selected.level);
 
             selection.SetReferences(new[] { new Reference(model.Level), new Reference(room) });
             Assert.Null(model.App.GetSelectedRoom(null));
