@@ -41,15 +41,16 @@ namespace EvdeRa
                 return;
             }
 
-            // All requests share a single handler instance, so raising again before the pending
-            // run overwrites these fields and only the latest request is applied.
-            dynamicExternalEvent.func = func;
-            dynamicExternalEvent.doc = document;
-            dynamicExternalEvent.undoName = undoName;
-            dynamicExternalEvent.requestId = requestId;
+            // All requests share a single handler instance, so its fields are set only once the
+            // event is accepted; a request raised while another is pending is refused and leaves
+            // the pending one in place.
             ExternalEventRequest request = externalEvent.Raise();
             if (request == ExternalEventRequest.Accepted)
             {
+                dynamicExternalEvent.func = func;
+                dynamicExternalEvent.doc = document;
+                dynamicExternalEvent.undoName = undoName;
+                dynamicExternalEvent.requestId = requestId;
                 // Cleared in the handler's finally block once the event has run.
                 Core.IsExecutingEvent = true;
             }
