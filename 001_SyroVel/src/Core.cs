@@ -531,8 +531,9 @@ namespace SyroVel
                 if (foundRoom)
                 {
                     // The room name is read from the "name" key of the room's values, and a
-                    // missing key passes null.
-                    roomValue.TryGetValue(SyncParameterNameValueKey, out var nameValue);
+                    // missing key or a null entry passes null.
+                    string nameValue = null;
+                    roomValue?.TryGetValue(SyncParameterNameValueKey, out nameValue);
                     if (!webhost.SyncRoomName(room, BBR_RoomNameParameterDefinition, nameValue))
                     {
                         throw new BBR_Exception(BBR_UserError.parameterNotSet, BBR_RoomNameParameterName);
