@@ -47,9 +47,14 @@ namespace SyroVel.Views
         };
       }
 
-      bool result = Instance._Run<T>(parentWindowHandle, titleKey, items, bulkAction);
-      Instance = null;
-      return result;
+      try
+      {
+        return Instance._Run<T>(parentWindowHandle, titleKey, items, bulkAction);
+      }
+      finally
+      {
+        Instance = null;
+      }
     }
 
     private bool _Run<T>(IntPtr parentWindowHandle, string titleKey, T[] items, Action<T> bulkAction)
