@@ -120,12 +120,11 @@ namespace EvdeRa
                         {
                             if (shouldBeVisible)
                             {
-                                var paramType = GetRoomParameterType(key);
                                 roomParameters.Add(new RoomParameterDescription
                                 {
                                     name = key.Name,
                                     revitHandle = new RevitHandle { Handle = revitHandle },
-                                    type = paramType
+                                    type = GetRoomParameterType(key)
                                 });
                             }
                         }
@@ -424,9 +423,8 @@ namespace EvdeRa
                 return false;
             }
             var documentCreate = ActiveDocument.Document.Create;
-            var result = batch(room =>
+            return batch(room =>
                 CreateUnplacedRoom(phase, room, documentCreate));
-            return result;
         }
 
         private RevitHandle CreateUnplacedRoom(Phase phase, BBR_CreateRoomsPayload.BBR_CreateRoom bbRoom, Autodesk.Revit.Creation.Document documentCreate)
@@ -439,15 +437,13 @@ namespace EvdeRa
 
             var revitRoom = documentCreate.NewRoom(phase);
             revitRoom.Name = bbRoom.name;
-            var result = new RevitHandle { Handle = revitRoom };
-            return result;
+            return new RevitHandle { Handle = revitRoom };
         }
 
         private Phase GetActivePhase()
         {
             var phaseParamId = ActiveDocument?.ActiveView?.get_Parameter(BuiltInParameter.VIEW_PHASE);
-            var phase = ActiveDocument?.Document.GetElement(phaseParamId?.AsElementId() ?? ElementId.InvalidElementId) as Phase;
-            return phase;
+            return ActiveDocument?.Document.GetElement(phaseParamId?.AsElementId() ?? ElementId.InvalidElementId) as Phase;
         }
 
         /// <summary>
@@ -490,7 +486,7 @@ namespace EvdeRa
 
         public bool SetProjectParameterValue(Guid parameter, string value)
         {
-            Parameter param = ActiveDocument?.Document.ProjectInformation.get_Parameter((Guid)parameter);
+            Parameter param = ActiveDocument?.Document.ProjectInformation.get_Parameter(parameter);
             if (param == null)
             {
                 return false;

@@ -144,8 +144,7 @@ namespace SyroVel
 
         public static void SendMessage(string id, Wv2SendAction action, object args)
         {
-            var message = new WebViewWindow.PostMessage(id, action, args);
-            SendMessage(message);
+            SendMessage(new WebViewWindow.PostMessage(id, action, args));
         }
 
         public static void SendMessage(WebViewWindow.PostMessage message)
