@@ -257,7 +257,7 @@ namespace EvdeRa
         /// ones. For example, one host with three links of which one is unloaded gives 4, and only
         /// three documents are searched.
         /// </summary>
-        public BBR_ConnectedModelPayload GetConnectedModel(Guid linkModelParamaterGuid, out int modelCount)
+        public BBR_ConnectedModelPayload GetConnectedModel(Guid linkModelParameterGuid, out int modelCount)
         {
             modelCount = 0;
 
@@ -300,7 +300,7 @@ namespace EvdeRa
 
                 foreach (var doc in documents)
                 {
-                    var param = doc.ProjectInformation.get_Parameter(linkModelParamaterGuid);
+                    var param = doc.ProjectInformation.get_Parameter(linkModelParameterGuid);
                     if (param != null && param.HasValue)
                     {
                         var payload = Core.Deserialize<BBR_ConnectedModelPayload>(param.AsString());

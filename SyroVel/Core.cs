@@ -358,12 +358,12 @@ namespace SyroVel
             {
                 return ProgressWindow.Run(webhost.MainWindowHandle, webhost.MainWindowRectangle, "create-rooms", payload.rooms, roomParams =>
                 {
-                    RevitHandle roomDefinition = WebhostCreateUnplacedRoom(roomParams);
+                    RevitHandle roomHandle = WebhostCreateUnplacedRoom(roomParams);
                     // The factory skips an entry with no name or identifier and gives null for it.
-                    if (roomDefinition == null) return;
+                    if (roomHandle == null) return;
 
-                    webhost.SetRoomParameterValue(roomDefinition, BBR_RoomIdParameterDefinition, roomParams.generatedIdentifier);
-                    webhost.SetRoomParameterValue(roomDefinition, BBR_RoomNameParameterDefinition, roomParams.name);
+                    webhost.SetRoomParameterValue(roomHandle, BBR_RoomIdParameterDefinition, roomParams.generatedIdentifier);
+                    webhost.SetRoomParameterValue(roomHandle, BBR_RoomNameParameterDefinition, roomParams.name);
                 });
             }
             );
@@ -481,13 +481,13 @@ namespace SyroVel
                     if (toAdd.requirementType == BBR_ParameterIdentification.RequirementType.name) continue;
                     CreatedRoomParameter createdRoomParameter = webhost.CreateRevitRoomParameter(toAdd.name, true, RoomParameterCategory.Constraint, RoomParameterType.String);
                     // Webhosts can either return Guid or a project parameter name here.
-                    Guid? newRParameter = createdRoomParameter.Guid;
-                    if (!newRParameter.HasValue)
+                    Guid? newParameterGuid = createdRoomParameter.Guid;
+                    if (!newParameterGuid.HasValue)
                     {
                         throw new BBR_Exception(BBR_UserError.parameterNotCreated, toAdd.name);
                     }
-                    toSave.selection[newRParameter.Value] = toAdd;
-                    parametersToUpdate[new RevitHandle() { Handle = newRParameter }] = toAdd;
+                    toSave.selection[newParameterGuid.Value] = toAdd;
+                    parametersToUpdate[new RevitHandle() { Handle = newParameterGuid }] = toAdd;
                 }
                 return true;
             });

@@ -12,7 +12,7 @@ namespace SyroVel.Views
     /// <summary>
     /// Any null or malformed URL falls back to the default address rather than failing startup.
     /// </summary>
-    public static void Create(string? url, string revitVersion)
+    public static void Create(string url, string revitVersion)
     {
       try
       {
